@@ -1,0 +1,2 @@
+// Top-level statement; the returned int becomes the process exit code.
+return Scorch.Cli.CommandLineDriver.Run(args);
