@@ -2,12 +2,6 @@ using System.Text;
 
 namespace Scorch.Output;
 
-public interface IOutputWriter
-{
-    /// <param name="relativePath">Forward-slash path relative to the output root.</param>
-    void Add(string relativePath, string content);
-}
-
 public sealed class OutputWriter : IOutputWriter
 {
     private static readonly UTF8Encoding Utf8NoBom = new(false);

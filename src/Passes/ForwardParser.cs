@@ -189,7 +189,7 @@ internal static class ForwardParser
     {
         if (IsTensor(type))
         {
-            return hasDefault ? ForwardParameterKind.TensorDefault : ForwardParameterKind.Tensor;
+            return hasDefault ? ForwardParameterKind.OptionalTensor : ForwardParameterKind.Tensor;
         }
         // Any optional<...> counts, whatever it wraps.
         if (SimpleName(type) == "optional")

@@ -20,6 +20,15 @@ internal static class OptimizerEmit
             return "no options struct";
         }
 
+        return FieldSkipReason(options);
+    }
+
+    /// <summary>
+    /// The reason an options struct's fields cannot be bound, or <c>null</c> when all can be;
+    /// the nn module emitter fails option fields the same way.
+    /// </summary>
+    internal static string? FieldSkipReason(OptionsModel options)
+    {
         // The first failing field decides the reason; later fields are not inspected.
         foreach (var field in options.Fields)
         {
@@ -36,7 +45,7 @@ internal static class OptimizerEmit
             }
         }
 
-        // Null means every field is bindable, and the out options is then non-null.
+        // Null means every field is bindable.
         return null;
     }
 }
