@@ -10,6 +10,7 @@ public sealed class SourceTree
     private const string NativeFunctions = "aten/src/ATen/native/native_functions.yaml";
     private const string NnOptions = "torch/csrc/api/include/torch/nn/options";
     private const string Optim = "torch/csrc/api/include/torch/optim";
+    private const string C10Core = "c10/core";
 
     private SourceTree(string root) => Root = root;
 
@@ -25,6 +26,9 @@ public sealed class SourceTree
     /// <summary>The directory of the C++ API's optimizer headers.</summary>
     public string OptimDirectory => Path.Combine(Root, Optim);
 
+    /// <summary>The directory of c10's core headers, where the dtype, layout and similar enums live.</summary>
+    public string C10CoreDirectory => Path.Combine(Root, C10Core);
+
     /// <summary>
     /// Checks that <paramref name="path"/> is a PyTorch source tree.
     /// </summary>
@@ -38,7 +42,7 @@ public sealed class SourceTree
         var tree = new SourceTree(root);
         if (!File.Exists(tree.NativeFunctionsYaml))
             throw new GeneratorException($"'{root}' is not a PyTorch source tree: {NativeFunctions} is missing.");
-        foreach (var directory in new[] { NnOptions, Optim })
+        foreach (var directory in new[] { NnOptions, Optim, C10Core })
         {
             if (!Directory.Exists(Path.Combine(root, directory)))
                 throw new GeneratorException($"'{root}' is not a PyTorch source tree: {directory} is missing.");
