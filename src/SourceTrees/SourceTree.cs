@@ -9,6 +9,7 @@ public sealed class SourceTree
 {
     private const string NativeFunctions = "aten/src/ATen/native/native_functions.yaml";
     private const string NnOptions = "torch/csrc/api/include/torch/nn/options";
+    private const string NnModules = "torch/csrc/api/include/torch/nn/modules";
     private const string Optim = "torch/csrc/api/include/torch/optim";
     private const string C10Core = "c10/core";
 
@@ -22,6 +23,9 @@ public sealed class SourceTree
 
     /// <summary>The directory of the C++ API's nn options headers.</summary>
     public string NnOptionsDirectory => Path.Combine(Root, NnOptions);
+
+    /// <summary>The directory of the C++ API's nn module headers.</summary>
+    public string NnModulesDirectory => Path.Combine(Root, NnModules);
 
     /// <summary>The directory of the C++ API's optimizer headers.</summary>
     public string OptimDirectory => Path.Combine(Root, Optim);
@@ -42,7 +46,7 @@ public sealed class SourceTree
         var tree = new SourceTree(root);
         if (!File.Exists(tree.NativeFunctionsYaml))
             throw new GeneratorException($"'{root}' is not a PyTorch source tree: {NativeFunctions} is missing.");
-        foreach (var directory in new[] { NnOptions, Optim, C10Core })
+        foreach (var directory in new[] { NnOptions, NnModules, Optim, C10Core })
         {
             if (!Directory.Exists(Path.Combine(root, directory)))
                 throw new GeneratorException($"'{root}' is not a PyTorch source tree: {directory} is missing.");
