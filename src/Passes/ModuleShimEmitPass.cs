@@ -175,7 +175,7 @@ public sealed class ModuleShimEmitPass : IPass
             statements.Add(prep);
         }
 
-        statements.Add($"auto scorch_module = std::static_pointer_cast<torch::nn::{module.ImplName}>(handle->value);");
+        statements.Add($"auto scorch_module = std::dynamic_pointer_cast<torch::nn::{module.ImplName}>(handle->value);");
         var call = $"scorch_module->forward({string.Join(", ", inputs.Select(i => i.Value))})";
         statements.Add($"auto scorch_result = {call};");
 

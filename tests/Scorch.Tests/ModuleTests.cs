@@ -15,6 +15,8 @@ public class ModuleTests
         Assert.Contains("int32_t scorch_Linear_create(int64_t in_features, int64_t out_features, bool bias, ModuleHandle** out)", shim);
         Assert.Contains("torch::nn::LinearOptions scorch_options(in_features, out_features);\n    scorch_options.bias(bias);", shim);
         Assert.Contains("int32_t scorch_Linear_forward(ModuleHandle* handle, TensorHandle* input, TensorHandle** scorch_out0)", shim);
+        // Cloneable derives from Module virtually, so only a dynamic cast reaches the impl.
+        Assert.Contains("std::dynamic_pointer_cast<torch::nn::LinearImpl>(handle->value);", shim);
 
         // A tuple return flattens to one out-parameter per member; a tensor with a default may be null.
         Assert.Contains("int32_t scorch_GRU_forward(ModuleHandle* handle, TensorHandle* input, TensorHandle* hx, TensorHandle** scorch_out0, TensorHandle** scorch_out1)", shim);
