@@ -10,5 +10,6 @@ public interface IOutputWriter
     /// <summary>
     /// Paths are relative to the output root, not the source tree.
     /// </summary>
+    /// <param name="relativePath">Forward-slash path relative to the output root.</param>
     void Add(string relativePath, string content);
 }
