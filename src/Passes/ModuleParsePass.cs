@@ -37,7 +37,7 @@ public sealed class ModuleParsePass : IPass
                 {
                     ImplName = implName,
                     ImplBase = impl.Type.RawBase,
-                    OptionsName = OptionsName(impl.Type.Body, implName),
+                    OptionsName = OptionsName(impl.Type, name),
                     Forward = sources.Forwards.GetValueOrDefault(implName),
                 });
             }
@@ -46,12 +46,22 @@ public sealed class ModuleParsePass : IPass
 
     /// <summary>
     /// The options type the impl's own constructor takes, as in
-    /// <c>explicit LinearImpl(const LinearOptions&amp; options_)</c>, unqualified; null when no
-    /// constructor in the body takes one.
+    /// <c>explicit LinearImpl(const LinearOptions&amp; options_)</c>, unqualified. An impl that
+    /// inherits its base's constructors instead, as in
+    /// <c>using BatchNormImplBase&lt;1, BatchNorm1dImpl&gt;::BatchNormImplBase;</c>, is created
+    /// through the constructor it inherits, which takes what torch names <c>&lt;Name&gt;Options</c>.
+    /// Null when the impl does neither.
     /// </summary>
-    private static string? OptionsName(string body, string implName)
+    private static string? OptionsName(ForwardParser.CppTypeDecl impl, string name)
     {
-        var match = Regex.Match(body, @"\b" + implName + @"\s*\(\s*(?:const\s+)?([\w:]*Options)\b");
-        return match.Success ? match.Groups[1].Value.Split("::")[^1] : null;
+        var match = Regex.Match(impl.Body, @"\b" + impl.Name + @"\s*\(\s*(?:const\s+)?([\w:]*Options)\b");
+        if (match.Success)
+        {
+            return match.Groups[1].Value.Split("::")[^1];
+        }
+
+        var inherits = impl.Base is not null &&
+            Regex.IsMatch(impl.Body, @"\busing\s[^;=]*::\s*" + Regex.Escape(impl.Base) + @"\s*;");
+        return inherits ? name + "Options" : null;
     }
 }

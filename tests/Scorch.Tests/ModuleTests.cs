@@ -26,11 +26,17 @@ public class ModuleTests
         Assert.Contains("TensorHandle* target, TensorHandle** scorch_out0, double* scorch_out1)", shim);
         Assert.Contains("*scorch_out1 = scorch_result.loss;", shim);
 
-        // A forward inherited from the base; no options when the impl's own constructor takes none.
-        Assert.Contains("int32_t scorch_BatchNorm1d_create(ModuleHandle** out)", shim);
+        // A forward inherited from the base; an inherited constructor takes <Name>Options, never none.
+        Assert.Contains("int32_t scorch_BatchNorm1d_create(int64_t num_features, double eps, double momentum, bool momentum_has_value, bool affine, ModuleHandle** out)", shim);
+        Assert.Contains("std::make_shared<torch::nn::BatchNorm1dImpl>(scorch_options)", shim);
+        Assert.DoesNotContain("Impl>()", shim);
         Assert.Contains("int32_t scorch_BatchNorm1d_forward(ModuleHandle* handle, TensorHandle* input, TensorHandle** scorch_out0)", shim);
 
-        Assert.Contains("// skipped LSTM: unmapped forward parameter type 'torch::optional<std::tuple<Tensor, Tensor>>'", shim);
+        // A list input, optional or not, has no plain value to hand forward.
+        Assert.Contains("// skipped MaxUnpool1d: list forward parameter type 'std::optional<std::vector<int64_t>>'", shim);
+        Assert.Contains("// skipped LSTM: list forward parameter type 'std::optional<std::tuple<Tensor, Tensor>>'", shim);
+        Assert.DoesNotContain("output_size", shim);
+        Assert.DoesNotContain("hx_opt", shim);
         Assert.DoesNotContain("Commented", shim);
     }
 

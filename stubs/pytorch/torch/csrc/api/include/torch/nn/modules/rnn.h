@@ -1,6 +1,6 @@
 // Stand-in for the C++ API's recurrent modules, written by hand for scorch's tests: GRU's
 // forward returns a tuple and takes a tensor with a default; LSTM's takes an optional tuple,
-// which the type map cannot carry, so it is skipped.
+// which the type map reads as a list the shim cannot hand on, so it is skipped.
 #pragma once
 
 namespace torch {
@@ -19,7 +19,7 @@ class TORCH_API LSTMImpl : public Cloneable<LSTMImpl> {
   explicit LSTMImpl(const LSTMOptions& options_);
   std::tuple<Tensor, std::tuple<Tensor, Tensor>> forward(
       const Tensor& input,
-      torch::optional<std::tuple<Tensor, Tensor>> hx_opt = {});
+      std::optional<std::tuple<Tensor, Tensor>> hx_opt = {});
 };
 
 TORCH_MODULE(LSTM);
