@@ -28,6 +28,9 @@ public enum MarshalCategory
     /// <summary>Exact unsigned byte.</summary>
     UInt8,
 
+    /// <summary>Exact unsigned short.</summary>
+    UInt16,
+
     /// <summary>Exact unsigned int.</summary>
     UInt32,
 

@@ -322,6 +322,7 @@ public static class TypeMap
             "int8_t" or "char" => new ScalarField(MarshalCategory.Int8, "int8_t", "sbyte"),
             "uint64_t" => new ScalarField(MarshalCategory.UInt64, "uint64_t", "ulong"),
             "uint32_t" => new ScalarField(MarshalCategory.UInt32, "uint32_t", "uint"),
+            "uint16_t" => new ScalarField(MarshalCategory.UInt16, "uint16_t", "ushort"),
             "uint8_t" => new ScalarField(MarshalCategory.UInt8, "uint8_t", "byte"),
             "double" => new ScalarField(MarshalCategory.Double, "double", "double"),
             "float" => new ScalarField(MarshalCategory.Float, "float", "float"),

@@ -22,7 +22,7 @@ internal static class ForwardParser
     {
         "bool", "char", "short", "int", "long", "float", "double",
         "size_t", "int8_t", "int16_t", "int32_t", "int64_t",
-        "uint8_t", "uint32_t", "uint64_t"
+        "uint8_t", "uint16_t", "uint32_t", "uint64_t"
     };
 
     /// <summary>Every type declared in <paramref name="source"/>, base class included.</summary>

@@ -146,6 +146,7 @@ public sealed class OptimizerShimEmitPass : IPass
         MarshalCategory.Int8 => "int8_t",
         MarshalCategory.UInt64 => "uint64_t",
         MarshalCategory.UInt32 => "uint32_t",
+        MarshalCategory.UInt16 => "uint16_t",
         MarshalCategory.UInt8 => "uint8_t",
         MarshalCategory.Double => "double",
         MarshalCategory.Float => "float",
