@@ -102,13 +102,13 @@ public sealed class ModuleShimEmitPass : IPass
 
     private static string RenderModule(ModuleModel module, IrCollection<OptionsModel> allOptions)
     {
-        var reason = ModuleEmit.SkipReason(module, allOptions, out var schema);
+        var reason = ModuleEmit.SkipReason(module, allOptions, out var options);
         if (reason is not null)
         {
             return Skip(module, reason);
         }
 
-        return RenderCreate(module, schema) + RenderForward(module, module.Forward);
+        return RenderCreate(module, options) + RenderForward(module, module.Forward);
     }
 
     /// <summary>

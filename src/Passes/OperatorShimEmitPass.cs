@@ -166,10 +166,10 @@ public sealed class OperatorShimEmitPass : IPass
         }
 
         var after = new List<string>();
-        bool multiReturn = op.Returns.Count == 1;
+        bool singleReturn = op.Returns.Count == 1;
         for (int i = 0; i < op.Returns.Count; i++)
         {
-            var source = multiReturn ? "scorch_result" : $"std::get<{i}>(scorch_result)";
+            var source = singleReturn ? "scorch_result" : $"std::get<{i}>(scorch_result)";
             var ret = RenderReturn(i, op.Returns[i], source);
             parameters.AddRange(ret.Params);
             after.AddRange(ret.After);
@@ -319,8 +319,8 @@ public sealed class OperatorShimEmitPass : IPass
                 $"  *{output} = scorch_buffer;",
                 "}",
             };
-            var pars = new[] { $"{marshal.AbiType}* {output}", $"int64_t* {output}_len" };
-            return (pars, after);
+            var parameters = new[] { $"{marshal.AbiType}* {output}", $"int64_t* {output}_len" };
+            return (parameters, after);
         }
 
         return (new[] { $"{marshal.AbiType}* {output}" }, new[] { $"*{output} = {FromNative(marshal, source)};" });

@@ -43,7 +43,7 @@ public sealed class OptimizerBindingEmitPass : IPass
         ArgumentNullException.ThrowIfNull(context, nameof(context));
         var ns = context.Options.RootNamespace;
         var native = new StringBuilder(NativePreamble.Replace("{0}", ns));
-        var lines = new StringBuilder(BindingPreamble.Replace("{0}", ns));
+        var bindings = new StringBuilder(BindingPreamble.Replace("{0}", ns));
 
         foreach (var optimizer in context.Ir.Document.Optimizers)
         {
@@ -51,17 +51,17 @@ public sealed class OptimizerBindingEmitPass : IPass
             if (skip is not null)
             {
                 native.Append($"    // skipped {optimizer.Name}: {skip}\n");
-                lines.Append($"// skipped {optimizer.Name}: {skip}\n\n");
+                bindings.Append($"// skipped {optimizer.Name}: {skip}\n\n");
                 continue;
             }
 
             native.Append(RenderNativeCreate(optimizer, options!));
-            lines.Append(RenderBinding(optimizer, options!));
+            bindings.Append(RenderBinding(optimizer, options!));
         }
 
         native.Append("}\n");
         context.Output.Add("NativeMethods.Optimizers.cs", native.ToString());
-        context.Output.Add("Optimizers.cs", lines.ToString().TrimEnd() + "\n");
+        context.Output.Add("Optimizers.cs", bindings.ToString().TrimEnd() + "\n");
     }
 
     private static string RenderNativeCreate(OptimizerModel optimizer, OptionsModel options)

@@ -105,8 +105,8 @@ public sealed class OptimizerShimEmitPass : IPass
             {
                 if (marshal.FixedLength is { } length)
                 {
-                    var seats = string.Join(", ", Enumerable.Range(0, length).Select(i => $"{name}[{i}]"));
-                    return new Field([$"const {element}* {name}", $"int64_t {name}_len"], [], $"std::make_tuple({seats})");
+                    var cells = string.Join(", ", Enumerable.Range(0, length).Select(i => $"{name}[{i}]"));
+                    return new Field([$"const {element}* {name}", $"int64_t {name}_len"], [], $"std::make_tuple({cells})");
                 }
             }
 

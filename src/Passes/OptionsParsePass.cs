@@ -193,18 +193,18 @@ internal static class TorchArgParser
     private static int CloseParen(string text, int open) => Enclosing(text, open, '(', ')', "unterminated parenthesis.");
     private static int CloseBrace(string text, int open) => Enclosing(text, open, '{', '}', "unterminated struct body.");
 
-    private static int Enclosing(string text, int open, char down, char up, string error)
+    private static int Enclosing(string text, int open, char opener, char closer, string error)
     {
         int depth = 0;
         // Scanning starts on the opening character itself, so depth is 1 after the first step and
         // the matching closer brings it back to 0.
         for (var i = open; i < text.Length; i++)
         {
-            if (text[i] == down)
+            if (text[i] == opener)
             {
                 depth++;
             }
-            else if (text[i] == up && --depth == 0)
+            else if (text[i] == closer && --depth == 0)
             {
                 return i;
             }
