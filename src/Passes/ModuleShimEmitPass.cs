@@ -119,7 +119,6 @@ public sealed class ModuleShimEmitPass : IPass
     private static string RenderCreate(ModuleModel module, OptionsModel? options)
     {
         var fields = (options?.Fields ?? []).Select(RenderField).ToArray();
-        var argType = $"torch::nn::{module.Name}Options";
 
         var parameters = fields.SelectMany(f => f.Parameters).Append("ModuleHandle** out").ToList();
 
@@ -134,7 +133,7 @@ public sealed class ModuleShimEmitPass : IPass
         {
             var positional = fields.Take(arity).Select(f => f.Value).ToArray();
             var declare = positional.Length == 0 ? "" : $"({string.Join(", ", positional)})";
-            statements.Add($"{argType} scorch_options{declare};");
+            statements.Add($"torch::nn::{module.Name}Options scorch_options{declare};");
 
             for (int i = arity; i < fields.Length; i++)
             {

@@ -40,7 +40,7 @@ public sealed class OptimizerBindingEmitPass : IPass
     /// <inheritdoc />
     public void Run(PassContext context)
     {
-        ArgumentNullException.ThrowIfNull(context, nameof(context));
+        ArgumentNullException.ThrowIfNull(context);
         var ns = context.Options.RootNamespace;
         var native = new StringBuilder(NativePreamble.Replace("{0}", ns));
         var bindings = new StringBuilder(BindingPreamble.Replace("{0}", ns));

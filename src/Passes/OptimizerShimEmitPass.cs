@@ -40,7 +40,7 @@ public sealed class OptimizerShimEmitPass : IPass
     /// <inheritdoc />
     public void Run(PassContext context)
     {
-        ArgumentNullException.ThrowIfNull(context, nameof(context));
+        ArgumentNullException.ThrowIfNull(context);
         var shim = new StringBuilder(Preamble);
         foreach (var optimizer in context.Ir.Document.Optimizers)
         {

@@ -146,8 +146,7 @@ internal static class TorchArgParser
         i++;
         // With no ';' the default runs to the end of the body.
         var end = body.IndexOf(';', i);
-        var value = body[i..(end < 0 ? body.Length : end)].Trim();
-        return value;
+        return body[i..(end < 0 ? body.Length : end)].Trim();
     }
 
     private static int CountTopLevelArgs(string inner)
