@@ -5,7 +5,7 @@ using Scorch.Model;
 
 namespace Scorch.Marshalling;
 
-/// <summary>The table mapping every schema-native type to its C ABI and managed wire types (spec 5.2).</summary>
+/// <summary>The table mapping every schema-native type to its C ABI and managed wire types.</summary>
 public static class TypeMap
 {
     /// <summary>
@@ -445,7 +445,7 @@ public static class TypeMap
         };
 
     /// <summary>
-    /// Spec 5.2's type table: each base name's scalar and list wires, and whether its scalar
+    /// The type table: each base name's scalar and list wires, and whether its scalar
     /// managed type takes a <c>?</c> when optional.
     /// </summary>
     private static readonly IReadOnlyDictionary<string, BaseMapping> Bases = new Dictionary<string, BaseMapping>(StringComparer.Ordinal)
