@@ -26,7 +26,7 @@ public sealed class GeneratorOptions
     /// <summary>The directory generated files are written to.</summary>
     public string OutputDirectory { get; }
 
-    /// <summary>The guest-side C# namespace of the generated facade.</summary>
+    /// <summary>The C# namespace of the generated facade.</summary>
     public string RootNamespace { get; }
 
     /// <summary>Selected pass names (empty = all).</summary>

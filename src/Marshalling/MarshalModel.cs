@@ -64,8 +64,8 @@ public enum MarshalCategory
 
 /// <summary>
 /// Success/failure state carried by every checked generated ABI entry. The managed runtime
-/// layer owns mapping these values to its native exception taxonomy; no delivery manager may
-/// infer them from language-specific exception control flow.
+/// layer maps these values to its exceptions; they are never inferred from exception control
+/// flow.
 /// </summary>
 public enum ScorchStatus
 {

@@ -8,7 +8,7 @@ namespace Scorch.Marshalling;
 /// </summary>
 public static class OpaqueHandles
 {
-    /// <summary>A <c>torch::jit::Module</c>.</summary>
+    /// <summary>A <c>torch::nn::Module</c>.</summary>
     public static readonly OpaqueHandleAbi Module = new("Module", "ModuleHandle*", "scorch_module_free");
 
     /// <summary>A <c>torch::optim::Optimizer</c> subclass (SGD, Adam, ...).</summary>

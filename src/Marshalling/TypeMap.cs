@@ -9,7 +9,7 @@ namespace Scorch.Marshalling;
 public static class TypeMap
 {
     /// <summary>
-    /// Resolves one <c>from_*.yaml</c> type spelling against the table.
+    /// Resolves one <c>native_functions.yaml</c> type spelling against the table.
     /// </summary>
     /// <param name="schemaType">The verbatim spelling, e.g. <c>int[4]</c> or <c>Tensor?</c>.</param>
     /// <returns>The resolved marshalling metadata; <see cref="MarshalType.IsMapped"/> is <c>false</c> for an unrecognised spelling.</returns>

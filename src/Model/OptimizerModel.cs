@@ -1,10 +1,7 @@
 namespace Scorch.Model
 {
-    // The host extension-method model, decoupled from the Schema AST so host
-    // emission handles optionals / optimizers uniformly.
-
-    // One optimizer entry: governs callables that declared it, or (Name == null)
-    // the default when the optimizer block names no algorithm.
+    // One optimizer class of a torch::optim header, with the options struct its
+    // constructor takes and its step declaration.
     public sealed record OptimizerModel(string Name) : INamed
     {
         /// <summary>
@@ -13,14 +10,14 @@ namespace Scorch.Model
         public string SourceHeader { get; init; } = "";
         public OptionsModel Options { get; init; }
         /// <summary>
-        /// Null means the optimizer block declared no closure, so check for it before reading step
+        /// Null means the class body declares no step, so check for it before reading step
         /// types.
         /// </summary>
         public OptimizerStep Step { get; init; }
     }
 
-    // An optimizer's closure "step": the per-iteration math the host needs (a return type
-    // and the closure's declared type). Null on an OptimizerModel means the optimizer
-    // block declared no closure.
+    // An optimizer's step declaration: its return type, the type of its closure parameter,
+    // and whether that parameter has a default. Null on an OptimizerModel means the class
+    // body declares no step.
     public sealed record OptimizerStep(string ReturnType, string ClosureType, bool ClosureOptional);
 }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Scorch.Model
 {
-    // The options record a callable's `options` clause references.
+    // One options struct of a LibTorch header: its TORCH_ARG fields and constructor arity.
     public sealed record OptionsModel(string Name) : INamed
     {
         public string SourceHeader { get; init; } = "";

@@ -1,11 +1,11 @@
 namespace Scorch.Model
 {
-    // Describes a callable's return shape for host interop: the host-native return
-    // type, and the out-parameter name when the result is read via a ref/out param.
+    // One return of an operator schema: its schema type and, when the schema names
+    // it, its name.
     public sealed record ReturnModel(string Type)
     {
         /// <summary>
-        /// Null when the result comes back directly rather than through an out-parameter.
+        /// Null when the schema leaves the return unnamed.
         /// </summary>
         public string Name { get; init; }
     }

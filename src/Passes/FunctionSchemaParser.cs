@@ -5,12 +5,12 @@ namespace Scorch.Passes;
 
 /// <summary>
 /// Reads an operator schema — the <c>FunctionSchema</c> notation <c>native_functions.yaml</c>
-/// uses — into the same <see cref="OperatorModel"/> the C++ scanner produces.
+/// uses — into an <see cref="OperatorModel"/>.
 /// </summary>
 /// <remarks>
 /// A string pass. ATen's own grammar lives in C++ (<c>FunctionSchema.h</c>) and is not
 /// conveyed by the YAML, so this is the independent reader — as deliberate here as the
-/// declarator reader in <see cref="CppDeclarationParser"/> is for C++.
+/// declarator reader in <see cref="ForwardParser"/> is for C++.
 /// </remarks>
 internal static class FunctionSchemaParser
 {
