@@ -14,6 +14,6 @@ namespace Scorch.Marshalling
         /// <summary>
         /// Null unless the value is a field of a returned struct.
         /// </summary>
-        public string Field { get; init; }
+        public string? Field { get; init; }
     }
 }

@@ -8,12 +8,12 @@ namespace Scorch.Model
         /// Defaults to an empty string, so a model built without a header never carries null here.
         /// </summary>
         public string SourceHeader { get; init; } = "";
-        public OptionsModel Options { get; init; }
+        public OptionsModel? Options { get; init; }
         /// <summary>
         /// Null means the class body declares no step, so check for it before reading step
         /// types.
         /// </summary>
-        public OptimizerStep Step { get; init; }
+        public OptimizerStep? Step { get; init; }
     }
 
     // An optimizer's step declaration: its return type, the type of its closure parameter,

@@ -20,6 +20,6 @@ namespace Scorch.Model
     // optional default value.
     public sealed record OptionsField(string Type, string Name)
     {
-        public string Default { get; init; }
+        public string? Default { get; init; }
     }
 }

@@ -7,6 +7,6 @@ namespace Scorch.Model
         /// <summary>
         /// Null when the schema leaves the return unnamed.
         /// </summary>
-        public string Name { get; init; }
+        public string? Name { get; init; }
     }
 }
