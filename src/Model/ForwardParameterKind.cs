@@ -13,5 +13,5 @@ public enum ForwardParameterKind
     Primitive,
 
     /// <summary>A nullable non-tensor value marshalled across the ABI.</summary>
-    OptionalState,
+    OptionalPrimitive,
 }

@@ -194,7 +194,7 @@ internal static class ForwardParser
         // Any optional<...> counts, whatever it wraps.
         if (SimpleName(type) == "optional")
         {
-            return ForwardParameterKind.OptionalState;
+            return ForwardParameterKind.OptionalPrimitive;
         }
         // The type is compared as written after const, '&' and '*' are stripped, so "std::int64_t"
         // is not recognised.
